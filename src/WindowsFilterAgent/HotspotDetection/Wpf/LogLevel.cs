@@ -1,0 +1,8 @@
+namespace WindowsFilterAgent.HotspotDetection.Wpf
+{
+    internal enum LogLevel
+    {
+        Info,
+        Debug
+    }
+}
