@@ -1,0 +1,9 @@
+namespace WindowsFilterAgent.HotspotDetection
+{
+    public enum RequestStatus
+    {
+        NoInternetAccess,
+        InternetAccess,
+        Redirected
+    }
+}

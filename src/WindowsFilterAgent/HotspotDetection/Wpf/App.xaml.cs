@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace WindowsFilterAgent.HotspotDetection.Wpf
+{
+    public partial class App : Application
+    {
+    }
+}
