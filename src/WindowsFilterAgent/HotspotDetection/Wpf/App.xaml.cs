@@ -4,5 +4,9 @@ namespace WindowsFilterAgent.HotspotDetection.Wpf
 {
     public partial class App : Application
     {
+        static App()
+        {
+            Costura.AssemblyLoader.Attach();
+        }
     }
 }
