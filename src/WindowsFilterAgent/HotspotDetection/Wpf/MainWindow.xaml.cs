@@ -32,7 +32,7 @@ namespace WindowsFilterAgent.HotspotDetection.Wpf
             
             if (!Path.GetFileName(currentExe).Equals("WindowsFilterAgent.HotspotDetection.Wpf.exe"))
             {
-                var ouldExes = Directory.GetFiles(Path.GetDirectoryName(currentExe), "WindowsFilterAgent.HotspotDetection.Wpf*", SearchOption.TopDirectoryOnly).Where(f => !f.Equals(currentExe));
+                var ouldExes = Directory.GetFiles(Path.GetDirectoryName(currentExe), "WindowsFilterAgent.HotspotDetection.Wpf*.exe", SearchOption.TopDirectoryOnly).Where(f => !f.Equals(currentExe));
 
                 foreach (var o in ouldExes)
                 {
