@@ -32,9 +32,9 @@ namespace WindowsFilterAgent.HotspotDetection.Wpf
             
             if (!Path.GetFileName(currentExe).Equals("WindowsFilterAgent.HotspotDetection.Wpf.exe"))
             {
-                var ouldExes = Directory.GetFiles(Path.GetDirectoryName(currentExe), "WindowsFilterAgent.HotspotDetection.Wpf*.exe", SearchOption.TopDirectoryOnly).Where(f => !f.Equals(currentExe));
+                var oldExes = Directory.GetFiles(Path.GetDirectoryName(currentExe), "WindowsFilterAgent.HotspotDetection.Wpf*.exe", SearchOption.TopDirectoryOnly).Where(f => !f.Equals(currentExe));
 
-                foreach (var o in ouldExes)
+                foreach (var o in oldExes)
                 {
                     foreach (var p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(o)))
                     using (p)
