@@ -66,8 +66,8 @@ namespace Costura
 
             if (fullname.EndsWith(".compressed"))
             {
-                using (var gzipStream = executingAssembly.GetManifestResourceStream(fullname))
-                using (var deflateStream = new DeflateStream(gzipStream, CompressionMode.Decompress))
+                using (var compressedStream = executingAssembly.GetManifestResourceStream(fullname))
+                using (var deflateStream = new DeflateStream(compressedStream, CompressionMode.Decompress))
                 {
                     var memoryStream = new MemoryStream();
                     CopyTo(deflateStream, memoryStream);
